@@ -6,6 +6,8 @@ using Il2CppScheduleOne.PlayerScripts;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(OpenForBusinessMod.OfbCore), "Open For Business", "1.0.0", "EldeLio")]
+
 namespace OpenForBusinessMod;
 
 /// <summary>

@@ -246,6 +246,8 @@ namespace Host
                 if (def != null) inv.Slots[i].SetStoredItem(def.GetDefaultInstance(int.Parse(doc.Inventory[i].Substring(cut + 1))), true);
             }
             Player.Local = me;
+            // In the game the cursor is locked and hidden while playing; menus show it.
+            Cursor.visible = false;
             PhoneApp.CreateAll();
             Line(fresh ? "new save " + slot : "loaded " + path);
             Frames(2);
@@ -288,7 +290,7 @@ namespace Host
             PlayerSingleton<PlayerInventory>.Instance = null;
             PlayerSingleton<PlayerCamera>.Instance = null;
             Camera.main = null;
-            MelonCoroutines.StopAll();
+            Cursor.visible = true;
             Line("back at the menu");
         }
 

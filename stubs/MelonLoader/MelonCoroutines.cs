@@ -36,9 +36,6 @@ namespace MelonLoader
             }
         }
 
-        // host: drops every running coroutine.
-        public static void StopAll() => Running.Clear();
-
         // Runs until the innermost routine yields something other than an IEnumerator. False when done.
         private static bool Step(Stack<IEnumerator> stack)
         {

@@ -7,16 +7,17 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
+        // Kept in double, as the engine does, so the float clocks don't drift as they grow.
+        private static double _time;
+        public static float time => (float)_time;
+        public static float unscaledTime => (float)_time;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
 
         // host: one frame of dt seconds.
         public static void Advance(float dt)
         {
-            time += dt;
-            unscaledTime += dt;
+            _time += dt;
             deltaTime = dt;
             unscaledDeltaTime = dt;
         }
@@ -195,6 +196,11 @@ namespace UnityEngine
         }
 
         public void Apply() { }
+
+        // host: read the size and the pixels.
+        public int width => Width;
+        public int height => Height;
+        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
     }
 
     public class Sprite : Object
@@ -202,6 +208,10 @@ namespace UnityEngine
         internal Texture2D Texture;
         internal Rect Rect;
         internal Vector2 Pivot;
+
+        // host: read.
+        public Texture2D texture => Texture;
+        public Rect rect => Rect;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
             new Sprite { Texture = texture, Rect = rect, Pivot = pivot };

@@ -15,7 +15,6 @@ namespace FybCommon
         private static readonly HashSet<string> Menus = new HashSet<string>();
         private static readonly Dictionary<string, Func<Vector3, bool>> BuildAreas = new Dictionary<string, Func<Vector3, bool>>();
         private static readonly Dictionary<string, Func<Vector3, bool>> Shelters = new Dictionary<string, Func<Vector3, bool>>();
-        private static readonly Dictionary<string, Material> Mats = new Dictionary<string, Material>();
         private static readonly HashSet<GameObject> Pinned = new HashSet<GameObject>();
         private static readonly HashSet<Il2CppScheduleOne.NPCs.NPC> KeptDrawn = new HashSet<Il2CppScheduleOne.NPCs.NPC>();
         private static string _click, _clickNow;
@@ -133,23 +132,13 @@ namespace FybCommon
         public static void Pin(GameObject go, bool pinned) { if (pinned) Pinned.Add(go); else Pinned.Remove(go); }
         public static void KeepDrawn(Il2CppScheduleOne.NPCs.NPC npc) => KeptDrawn.Add(npc);
 
-        // ---- materials, one per key ----
+        // ---- materials, one per key (the kit's own cache) ----
 
         public static Material Mat(string key, Color color, float metallic, float smoothness) =>
-            Cached(key, color, metallic, smoothness, null);
+            WoodKit.Models.Mat(key, color, metallic, smoothness);
 
         public static Material Emissive(string key, Color color, Color emission, float smoothness) =>
-            Cached(key, color, 0f, smoothness, emission);
-
-        private static Material Cached(string key, Color color, float metallic, float smoothness, Color? emission)
-        {
-            if (Mats.TryGetValue(key, out var m) && m != null) return m;
-            m = new Material(key) { color = color };
-            m.SetFloat("_Metallic", metallic);
-            m.SetFloat("_Glossiness", smoothness);
-            if (emission.HasValue) m.SetColor("_EmissionColor", emission.Value);
-            return Mats[key] = m;
-        }
+            WoodKit.Models.Mat(key, color, 0f, smoothness, emission);
 
         // ---- Your Songs: one per file in UserData/YourSongs/ under the working folder ----
 

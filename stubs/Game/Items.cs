@@ -42,7 +42,6 @@ namespace Il2CppScheduleOne.ItemFramework
     {
         public ItemDefinition Definition { get; } // host: read
         public string ID => Definition.ID;
-        public string Name => Definition.Name; // host: read
         public int Quantity { get; set; }
 
         internal ItemInstance(ItemDefinition definition, int quantity) { Definition = definition; Quantity = quantity; }
@@ -55,8 +54,6 @@ namespace Il2CppScheduleOne.ItemFramework
         public ItemInstance ItemInstance { get; private set; }
         public int Quantity => ItemInstance?.Quantity ?? 0;
         public bool IsLocked { get; private set; } // host: read
-        public SlotFilter PlayerFilter { get; private set; } // host: read
-        public IItemSlotOwner SlotOwner { get; private set; } // host: read
 
         public void SetStoredItem(ItemInstance instance, bool internalOnly) => ItemInstance = instance;
         public void ClearStoredInstance(bool internalOnly) => ItemInstance = null;
@@ -72,8 +69,9 @@ namespace Il2CppScheduleOne.ItemFramework
         public void ChangeQuantity(int change, bool internalOnly) => SetQuantity(Quantity + change, internalOnly);
         public void ApplyLock(NetworkObject lockOwner, string lockReason, bool internalOnly) => IsLocked = true;
         public void RemoveLock(bool internalOnly) => IsLocked = false;
-        public void SetPlayerFilter(SlotFilter filter, bool internalOnly) => PlayerFilter = filter;
-        public void SetSlotOwner(IItemSlotOwner owner) => SlotOwner = owner;
+        // Nothing here filters what a player may put in, or needs the slot's owner.
+        public void SetPlayerFilter(SlotFilter filter, bool internalOnly) { }
+        public void SetSlotOwner(IItemSlotOwner owner) { }
     }
 
     // The game's slot-owner interface as Il2Cpp exposes it: a wrapper over a native pointer.
@@ -83,21 +81,10 @@ namespace Il2CppScheduleOne.ItemFramework
     {
         public IItemSlotOwner(IntPtr pointer) : base(pointer) { }
 
-        // host: the members below are what the game's storage menu calls.
-        public Il2CppSystem.Collections.Generic.List<ItemSlot> ItemSlots
-        {
-            get => (Il2CppSystem.Collections.Generic.List<ItemSlot>)Call("get_ItemSlots");
-            set => Call("set_ItemSlots", value);
-        }
+        // host: what the game's storage menu calls (the host's store command stores through it).
+        public Il2CppSystem.Collections.Generic.List<ItemSlot> ItemSlots => (Il2CppSystem.Collections.Generic.List<ItemSlot>)Call("get_ItemSlots");
         public void SetStoredInstance(NetworkConnection conn, int itemSlotIndex, ItemInstance instance) => Call("SetStoredInstance", conn, itemSlotIndex, instance);
         public void SetItemSlotQuantity(int itemSlotIndex, int quantity) => Call("SetItemSlotQuantity", itemSlotIndex, quantity);
-        public void SetSlotLocked(NetworkConnection conn, int itemSlotIndex, bool locked, NetworkObject lockOwner, string lockReason) => Call("SetSlotLocked", conn, itemSlotIndex, locked, lockOwner, lockReason);
-        public void SetSlotFilter(NetworkConnection conn, int itemSlotIndex, SlotFilter filter) => Call("SetSlotFilter", conn, itemSlotIndex, filter);
-        public void SendItemSlotDataToClient(NetworkConnection conn) => Call("SendItemSlotDataToClient", conn);
-        public int GetQuantitySum() => (int)Call("GetQuantitySum");
-        public int GetQuantityOfItem(string id) => (int)Call("GetQuantityOfItem", id);
-        public int GetNonEmptySlotCount() => (int)Call("GetNonEmptySlotCount");
-        public ItemSlot GetFirstSlotContaining(string id) => (ItemSlot)Call("GetFirstSlotContaining", id);
 
         private Il2CppObjectBase Target()
         {

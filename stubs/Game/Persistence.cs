@@ -64,7 +64,6 @@ namespace Il2CppScheduleOne.Persistence.Datas
 
     public class PlayerData
     {
-        public string Code { get; } // host: read
         public Vector3 Position { get; set; }
         public float Rotation { get; set; }
 
@@ -72,7 +71,6 @@ namespace Il2CppScheduleOne.Persistence.Datas
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PlayerData(string playerCode, Vector3 playerPos, float playerRot, bool introCompleted)
         {
-            Code = playerCode;
             Position = playerPos;
             Rotation = playerRot;
         }

@@ -8,7 +8,8 @@ namespace Il2CppScheduleOne
 {
     public static class GameInput
     {
-        public static bool IsTyping { get; set; } // host: set
+        // Nothing is typed into here.
+        public static bool IsTyping => false;
     }
 }
 
@@ -55,7 +56,7 @@ namespace Il2CppScheduleOne.Property
 
         public string PropertyName { get; set; } // host: set
         public float LaunderCapacity { get; set; } // host: set
-        public float currentLaunderTotal { get; set; } // host: set
-        public Il2CppSystem.Collections.Generic.List<Il2CppSystem.Object> LaunderingOperations { get; set; } = new Il2CppSystem.Collections.Generic.List<Il2CppSystem.Object>(); // host: set
+        public float currentLaunderTotal { get; }
+        public Il2CppSystem.Collections.Generic.List<Il2CppSystem.Object> LaunderingOperations { get; } = new Il2CppSystem.Collections.Generic.List<Il2CppSystem.Object>();
     }
 }

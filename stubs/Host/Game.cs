@@ -54,7 +54,7 @@ namespace Host
             _current = this;
             if (_mod == null) { Start(); _boot = Flush(); }
             else if (Player.Local != null) Quit();
-            // A new session: keys up, no menus, the host's own settings back to their defaults.
+            // A new session: the host's switches back to their defaults, no business of the game's owned.
             FortifyApi.IsGuest = false;
             FortifyApi.DevKeys = false;
             Business.OwnedBusinesses.Clear();

@@ -13,19 +13,14 @@ namespace MelonLoader
         {
             SystemType = type;
             Name = name;
-            Version = version;
-            Author = author;
         }
 
         public Type SystemType { get; }
         public string Name { get; }
-        public string Version { get; }
-        public string Author { get; }
     }
 
     public abstract class MelonMod
     {
-        public MelonInfoAttribute Info { get; private set; }
         public MelonLogger.Instance LoggerInstance { get; private set; }
         public Harmony HarmonyInstance { get; private set; }
 
@@ -42,7 +37,6 @@ namespace MelonLoader
             var info = asm.GetCustomAttribute<MelonInfoAttribute>();
             if (info == null || info.SystemType == null || !typeof(MelonMod).IsAssignableFrom(info.SystemType)) return null;
             var mod = (MelonMod)Activator.CreateInstance(info.SystemType, true);
-            mod.Info = info;
             mod.LoggerInstance = new MelonLogger.Instance(info.Name);
             mod.HarmonyInstance = new Harmony(asm.GetName().Name);
             return mod;

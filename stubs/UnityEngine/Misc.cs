@@ -45,7 +45,7 @@ namespace UnityEngine
         public static void Hold(KeyCode k) => Held.Add(k);
         // host: the key comes up.
         public static void Release(KeyCode k) => Held.Remove(k);
-        // host: the mouse button goes down (and is held) this frame.
+        // host: the mouse button goes down this frame.
         public static void Click(int button) => MouseDown.Add(button);
         // host: the frame is over; "down" lasts one frame.
         public static void EndFrame() { Down.Clear(); MouseDown.Clear(); }
@@ -53,7 +53,6 @@ namespace UnityEngine
         // host: readers.
         public static bool GetKey(KeyCode k) => Held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => Down.Contains(k);
-        public static bool GetMouseButton(int button) => MouseDown.Contains(button);
         public static bool GetMouseButtonDown(int button) => MouseDown.Contains(button);
     }
 
@@ -137,7 +136,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] _materials = new Material[0];
-        private bool _instanced;
 
         public Material[] sharedMaterials => (Material[])_materials.Clone();
 
@@ -145,25 +143,7 @@ namespace UnityEngine
         public Material sharedMaterial
         {
             get => _materials.Length > 0 ? _materials[0] : null;
-            set { _materials = new[] { value }; _instanced = false; }
-        }
-
-        // host: the renderer's own copy of its material, made on first use, as Unity does.
-        public Material material
-        {
-            get
-            {
-                var m = sharedMaterial;
-                if (!_instanced && m != null)
-                {
-                    m = Instantiate(m);
-                    m.name = sharedMaterial.name + " (Instance)";
-                    _materials = new[] { m };
-                    _instanced = true;
-                }
-                return m;
-            }
-            set { _materials = new[] { value }; _instanced = true; }
+            set => _materials = new[] { value };
         }
 
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
@@ -207,14 +187,13 @@ namespace UnityEngine
     {
         internal Texture2D Texture;
         internal Rect Rect;
-        internal Vector2 Pivot;
 
         // host: read.
         public Texture2D texture => Texture;
         public Rect rect => Rect;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { Texture = texture, Rect = rect, Pivot = pivot };
+            new Sprite { Texture = texture, Rect = rect };
     }
 
     public class AudioClip : Object
@@ -226,18 +205,9 @@ namespace UnityEngine
         public AudioClip(string name, int samples, int channels, int frequency)
         {
             this.name = name;
-            this.samples = samples;
-            this.channels = channels;
-            this.frequency = frequency;
             Data = new float[samples * channels];
         }
         private AudioClip() { }
-
-        // host: sizes.
-        public int samples { get; }
-        public int channels { get; }
-        public int frequency { get; }
-        public float length => frequency > 0 ? samples / (float)frequency : 0f;
     }
 
     public class AudioSource : Behaviour

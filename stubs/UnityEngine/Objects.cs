@@ -116,26 +116,17 @@ namespace UnityEngine
         }
 
         // A GameObject is copied with its components and children; references inside the copied
-        // hierarchy point to the copies. A component is copied with its whole GameObject. Any other
-        // object is copied field by field.
+        // hierarchy point to the copies. (The mod instantiates nothing else.)
         public static T Instantiate<T>(T original) where T : Object
         {
             if (Gone(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is GameObject go) return (T)(Object)CloneTree(go, out _);
-            if (original is Component c)
-            {
-                CloneTree(c.gameObject, out var map);
-                return (T)map[c];
-            }
-            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, copy, new Dictionary<Object, Object>());
-            copy.name = original.name + "(Clone)";
-            return (T)copy;
+            if (original is GameObject go) return (T)(Object)CloneTree(go);
+            throw new NotSupportedException("only GameObjects are instantiated here");
         }
 
-        private static GameObject CloneTree(GameObject original, out Dictionary<Object, Object> map)
+        private static GameObject CloneTree(GameObject original)
         {
-            map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component From, Component To)>();
             var root = CloneShells(original, map, pairs);
             // Fields are copied once every copy exists, so references can be pointed at the copies.

@@ -74,7 +74,6 @@ namespace WoodKit
             src.playOnAwake = playOnAwake;
             src.volume = volume;
             src.maxDistance = maxDistance;
-            if (playOnAwake && clip != null) src.Play();
             return src;
         }
 

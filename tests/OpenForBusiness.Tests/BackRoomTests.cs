@@ -48,6 +48,16 @@ namespace OpenForBusiness.Tests
             p.Run("press E", "wait 1", "press Alpha1", "press Alpha1", "wait 1", "press E");
         }
 
+        // A new save: two slices in the pockets and the kitchen bought, standing at its door.
+        private static void OwnKitchenWithSlices(Play p)
+        {
+            p.Run("load", "wait 1");
+            In(p, PizzaDoor);
+            BuySlices(p);
+            PizzaBuy(p);
+            p.Run("cash 20000", "press E", "press E");
+        }
+
         private static bool DoorBlocks() =>
             Physics.Raycast(new Vector3(-32.5f, 801.2f, 149.5f), Vector3.forward, out _, 3f, ~0, QueryTriggerInteraction.Ignore);
 
@@ -135,11 +145,7 @@ namespace OpenForBusiness.Tests
         public void StockShelfOpensTheStorageMenuAndKeepsWhatIsStored()
         {
             var p = new Play();
-            p.Run("load", "wait 1");
-            In(p, PizzaDoor);
-            BuySlices(p);
-            PizzaBuy(p);
-            p.Run("cash 20000", "press E", "press E");
+            OwnKitchenWithSlices(p);
             Assert.Contains("hint: [E] Open the stock shelf (0 slots used)", PizzaShelf(p));
             Assert.Contains("storage: open Sauerkraut Supreme shelf 1", p.Run("press E"));
             var menu = Singleton<StorageMenu>.Instance;
@@ -156,11 +162,7 @@ namespace OpenForBusiness.Tests
         public void SaveKeepsRoomsJobsAndShelvesAndAFreshSaveHasNone()
         {
             var p = new Play();
-            p.Run("load", "wait 1");
-            In(p, PizzaDoor);
-            BuySlices(p);
-            PizzaBuy(p);
-            p.Run("cash 20000", "press E", "press E");
+            OwnKitchenWithSlices(p);
             PizzaShelf(p);
             p.Run("press E", "equip 1", "store 1", "press Escape", "save", "quit", "load", "wait 1");
             In(p, HankDoor);

@@ -99,7 +99,8 @@ namespace Host
         public string Run(string line)
         {
             _current = this;
-            var a = (line ?? "").Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // What follows '#' on a line is a note, as in the README's example.
+            var a = (line ?? "").Split('#')[0].Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (a.Length == 0) return "";
             try { Command(a[0].ToLowerInvariant(), a.Skip(1).ToArray()); }
             catch (Exception ex) { Line("error: " + ex.Message); }
@@ -311,6 +312,7 @@ namespace Host
             var slot = PlayerSingleton<PlayerInventory>.Instance.equippedSlot;
             if (!menu.IsOpen) { Line("no storage open"); return; }
             if (slot?.ItemInstance == null) { Line("nothing equipped"); return; }
+            if (n < 1 || n > menu.OpenOwner.ItemSlots.Count) { Line("no slot " + n + " in the open storage"); return; }
             var item = slot.ItemInstance;
             int q = slot.Quantity;
             slot.ClearStoredInstance(false);

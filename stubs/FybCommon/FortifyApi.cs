@@ -15,8 +15,6 @@ namespace FybCommon
         private static readonly HashSet<string> Menus = new HashSet<string>();
         private static readonly Dictionary<string, Func<Vector3, bool>> BuildAreas = new Dictionary<string, Func<Vector3, bool>>();
         private static readonly Dictionary<string, Func<Vector3, bool>> Shelters = new Dictionary<string, Func<Vector3, bool>>();
-        private static readonly HashSet<GameObject> Pinned = new HashSet<GameObject>();
-        private static readonly HashSet<Il2CppScheduleOne.NPCs.NPC> KeptDrawn = new HashSet<Il2CppScheduleOne.NPCs.NPC>();
         private static string _click, _clickNow;
         private static string _songsKey;
         private static List<(string, AudioClip)> _songs = new List<(string, AudioClip)>();
@@ -89,10 +87,10 @@ namespace FybCommon
 
         // host: (title, body) of each notification.
         public static event Action<string, string> Notified;
-        public static string NotifyIcon { get; private set; }
 
         public static void Notify(string title, string body) => Notified?.Invoke(title, body);
-        public static void SetNotifyIcon(string icon) => NotifyIcon = icon;
+        // The host prints notices as text: there is no icon to show.
+        public static void SetNotifyIcon(string icon) { }
 
         // ---- the loaded save's data ----
 
@@ -127,10 +125,10 @@ namespace FybCommon
             return names;
         }
 
-        // ---- objects kept in place and kept drawn ----
+        // ---- objects kept in place and kept drawn: nothing here moves or culls them ----
 
-        public static void Pin(GameObject go, bool pinned) { if (pinned) Pinned.Add(go); else Pinned.Remove(go); }
-        public static void KeepDrawn(Il2CppScheduleOne.NPCs.NPC npc) => KeptDrawn.Add(npc);
+        public static void Pin(GameObject go, bool pinned) { }
+        public static void KeepDrawn(Il2CppScheduleOne.NPCs.NPC npc) { }
 
         // ---- materials, one per key (the kit's own cache) ----
 

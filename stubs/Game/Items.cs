@@ -40,7 +40,7 @@ namespace Il2CppScheduleOne.ItemFramework
 
     public class ItemInstance
     {
-        public ItemDefinition Definition { get; } // host: read
+        public ItemDefinition Definition { get; } // the inventory's stack limit
         public string ID => Definition.ID;
         public int Quantity { get; set; }
 
@@ -53,7 +53,7 @@ namespace Il2CppScheduleOne.ItemFramework
     {
         public ItemInstance ItemInstance { get; private set; }
         public int Quantity => ItemInstance?.Quantity ?? 0;
-        public bool IsLocked { get; private set; } // host: read
+        public bool IsLocked { get; private set; } // the inventory skips locked slots
 
         public void SetStoredItem(ItemInstance instance, bool internalOnly) => ItemInstance = instance;
         public void ClearStoredInstance(bool internalOnly) => ItemInstance = null;

@@ -16,10 +16,10 @@ namespace Il2CppInterop.Runtime.InteropTypes
         public Il2CppObjectBase() { Pointer = NextPointer(); }
         public Il2CppObjectBase(IntPtr pointer) { Pointer = pointer; }
 
-        // host: a fresh native pointer.
+        // A fresh native pointer (the class injector hands these out too).
         public static IntPtr NextPointer() => new IntPtr(System.Threading.Interlocked.Add(ref _next, 16));
 
-        // host: the injected object that owns this pointer, or null.
+        // The injected object that owns this pointer, or null (for the slot-owner wrapper).
         public static Il2CppObjectBase Resolve(IntPtr pointer) => Injected.TryGetValue(pointer, out var o) ? o : null;
     }
 }

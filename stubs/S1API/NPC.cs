@@ -101,7 +101,6 @@ namespace S1API.Entities
         public string LastName { get; private set; }
         public Vector3 SpawnPosition { get; private set; }
         public NPCAppearanceDefaults Appearance { get; } = new NPCAppearanceDefaults();
-        public NPCSchedulePlan Plan { get; } = new NPCSchedulePlan();
 
         public NPCPrefabBuilder WithIdentity(string id, string firstName, string lastName)
         {
@@ -125,7 +124,7 @@ namespace S1API.Entities
 
         public NPCPrefabBuilder WithSchedule(Action<NPCSchedulePlan> configure)
         {
-            configure?.Invoke(Plan);
+            configure?.Invoke(new NPCSchedulePlan());
             return this;
         }
     }

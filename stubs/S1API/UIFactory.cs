@@ -21,9 +21,6 @@ namespace S1API.UI
         {
             var t = Make(name, parent).AddComponent<UnityEngine.UI.Text>();
             t.text = content;
-            t.fontSize = fontSize;
-            t.alignment = anchor;
-            t.fontStyle = style;
             return t;
         }
 
@@ -33,7 +30,6 @@ namespace S1API.UI
             var go = Make(name, parent);
             scrollRect = go.AddComponent<ScrollRect>();
             var content = Make("Content", go.transform).GetComponent<RectTransform>();
-            scrollRect.content = content;
             return content;
         }
 

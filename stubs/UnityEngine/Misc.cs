@@ -11,14 +11,12 @@ namespace UnityEngine
         private static double _time;
         public static float time => (float)_time;
         public static float unscaledTime => (float)_time;
-        public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
 
         // host: one frame of dt seconds.
         public static void Advance(float dt)
         {
             _time += dt;
-            deltaTime = dt;
             unscaledDeltaTime = dt;
         }
     }
@@ -74,16 +72,9 @@ namespace UnityEngine
 
     public enum LightShadows { None, Hard, Soft }
 
-    public enum LightType { Spot, Directional, Point }
-
     public class Light : Behaviour
     {
         public LightShadows shadows { get; set; } = LightShadows.Soft;
-        // for the WoodKit stand-in.
-        public LightType type { get; set; } = LightType.Point;
-        public float range { get; set; } = 10f;
-        public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
     }
 
     public class Material : Object
@@ -100,19 +91,7 @@ namespace UnityEngine
 
         public Color color { get => _colors["_Color"]; set => _colors["_Color"] = value; }
 
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>
-        {
-            ["_Metallic"] = 0f, ["_Glossiness"] = 0.5f,
-        };
-
-        public bool HasProperty(string name) => name != null && (_colors.ContainsKey(name) || _floats.ContainsKey(name));
-
-        // for the WoodKit and FybCommon stand-ins.
-        public void SetFloat(string name, float value)
-        {
-            if (name == null) throw new ArgumentNullException(nameof(name));
-            _floats[name] = value;
-        }
+        public bool HasProperty(string name) => name != null && _colors.ContainsKey(name);
 
         public void SetColor(string name, Color value)
         {
@@ -155,45 +134,25 @@ namespace UnityEngine
 
     public enum TextureFormat { RGBA32 = 4 }
 
+    // Nothing here draws a texture: it checks the pixels it is given and keeps none.
     public class Texture2D : Object
     {
-        internal int Width, Height;
-        internal Color32[] Pixels;
+        private readonly int _size;
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            Width = width;
-            Height = height;
-            Pixels = new Color32[width * height];
-        }
-        private Texture2D() { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => _size = width * height;
 
         public void SetPixels32(Color32[] colors)
         {
-            if (colors == null || colors.Length != Width * Height)
+            if (colors == null || colors.Length != _size)
                 throw new ArgumentException("SetPixels32 needs width * height colours.");
-            Pixels = (Color32[])colors.Clone();
         }
 
         public void Apply() { }
-
-        // host: read the size and the pixels.
-        public int width => Width;
-        public int height => Height;
-        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
     }
 
     public class Sprite : Object
     {
-        internal Texture2D Texture;
-        internal Rect Rect;
-
-        // host: read.
-        public Texture2D texture => Texture;
-        public Rect rect => Rect;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { Texture = texture, Rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class AudioClip : Object
@@ -217,11 +176,6 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float spatialBlend { get; set; }
-        // for the WoodKit stand-in.
-        public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float volume { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
         public bool isPlaying { get; private set; }
 
         public void Play()

@@ -189,19 +189,6 @@ namespace UnityEngine
                     for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
                 return copy;
             }
-            // Lists, sets and dictionaries are copied too, so the copy does not share them.
-            var type = value?.GetType();
-            if (type != null && type.IsGenericType)
-            {
-                var def = type.GetGenericTypeDefinition();
-                if (def == typeof(List<>) || def == typeof(HashSet<>) || def == typeof(Dictionary<,>))
-                {
-                    var copy = Activator.CreateInstance(type, value);
-                    if (copy is System.Collections.IList list && typeof(Object).IsAssignableFrom(type.GetGenericArguments()[0]))
-                        for (int i = 0; i < list.Count; i++) list[i] = Remap(list[i], map);
-                    return copy;
-                }
-            }
             return value;
         }
     }
@@ -227,8 +214,6 @@ namespace UnityEngine
         public Transform transform => m_Transform;
 
         public void SetActive(bool value) => m_ActiveSelf = value;
-
-        public bool activeSelf => m_ActiveSelf;
 
         // host: active itself and all its parents.
         public bool activeInHierarchy

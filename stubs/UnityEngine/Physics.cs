@@ -10,7 +10,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public PhysicMaterial material { get; set; }
     }
 
@@ -70,7 +69,7 @@ namespace UnityEngine
             float best = float.PositiveInfinity;
             foreach (var box in Object.LiveOf<BoxCollider>())
             {
-                if (!box.enabled || box.isTrigger || ReferenceEquals(box.gameObject, null) || !box.gameObject.activeInHierarchy) continue;
+                if (!box.enabled || ReferenceEquals(box.gameObject, null) || !box.gameObject.activeInHierarchy) continue;
                 var toLocal = box.transform.worldToLocalMatrix;
                 // The map is linear, so the ray parameter stays the world distance.
                 Vector3 o = toLocal.MultiplyPoint3x4(origin), d = toLocal.MultiplyVector(dir);

@@ -26,10 +26,6 @@ namespace UnityEngine.UI
         public string text { get; set; } = "";
         public HorizontalWrapMode horizontalOverflow { get; set; } = HorizontalWrapMode.Wrap;
         public bool supportRichText { get; set; } = true;
-        // for the S1API stand-in.
-        public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; }
-        public FontStyle fontStyle { get; set; }
     }
 
     public class LayoutElement : Behaviour
@@ -41,7 +37,5 @@ namespace UnityEngine.UI
     public class ScrollRect : Behaviour
     {
         public float scrollSensitivity { get; set; } = 1f;
-        // for the S1API stand-in: the scrolled content.
-        public RectTransform content { get; set; }
     }
 }

@@ -25,13 +25,11 @@ namespace WoodKit
             }
         }
 
-        // One material per key, made on first use.
+        // One material per key, made on first use. Nothing here shades, so only colours are kept.
         public static Material Mat(string key, Color color, float metallic, float smoothness, Color? emission = null)
         {
             if (Mats.TryGetValue(key, out var m) && m != null) return m;
             m = new Material(key) { color = color };
-            m.SetFloat("_Metallic", metallic);
-            m.SetFloat("_Glossiness", smoothness);
             if (emission.HasValue) m.SetColor("_EmissionColor", emission.Value);
             Mats[key] = m;
             return m;
@@ -54,26 +52,15 @@ namespace WoodKit
             return go;
         }
 
-        public static Light AddPointLight(Transform parent, string name, Vector3 localPos, float range, float intensity, Color color)
-        {
-            var go = Child(parent, name, localPos);
-            var light = go.AddComponent<Light>();
-            light.type = LightType.Point;
-            light.range = range;
-            light.intensity = intensity;
-            light.color = color;
-            return light;
-        }
+        // Nothing here lights or mixes: a light is only its object, a source only its clip.
+        public static Light AddPointLight(Transform parent, string name, Vector3 localPos, float range, float intensity, Color color) =>
+            Child(parent, name, localPos).AddComponent<Light>();
 
         // The clip, loop and play-on-awake arguments are always null, false and false at the mod's calls.
         public static AudioSource AddAudio(Transform parent, string name, Vector3 localPos, AudioClip clip, bool loop, bool playOnAwake, float volume, float maxDistance)
         {
             var src = Child(parent, name, localPos).AddComponent<AudioSource>();
             src.clip = clip;
-            src.loop = loop;
-            src.playOnAwake = playOnAwake;
-            src.volume = volume;
-            src.maxDistance = maxDistance;
             return src;
         }
 

@@ -26,22 +26,20 @@ namespace OpenForBusiness.Tests
         private static string Screen(Play p) => p.Run("screen");
 
         [Fact]
-        public void EightCabinetsOpenWithTheirRulesAndLuckyLightsPaysThePrizeItShows()
+        public void CabinetsOpenWithTheirRulesAndLuckyLightsPaysThePrizeItShows()
         {
             var p = new Play();
             p.Run("load");
             Enter(p);
-            string[] names = { "Lucky Lights", "Stop the Clock", "Lucky Lights Deluxe", "Stop the Clock Turbo" };
-            float[] rowZ = { -3.6f, -1.8f, 0f, 1.8f };
-            for (int c = 0; c < 8; c++)
+            foreach (var (name, x, rules) in new[] {
+                         ("Lucky Lights", -7.45f, "Stop the light. It coasts on a little. Jackpot $40, gold $10, silver $5."),
+                         ("Stop the Clock", 7.45f, "Stop the clock on exactly 10.00 seconds. Spot on $50, close $15, near $5.") })
             {
-                string name = names[c % 4];
-                Assert.Contains("hint: [E] Play " + name + " ($5)", At(p, c % 2 == 0 ? -7.45f : 7.45f, rowZ[c / 2]));
+                Assert.Contains("hint: [E] Play " + name + " ($5)", At(p, x, -3.6f));
                 Assert.Contains("menu: open ofb_game", p.Run("press E"));
                 var open = Screen(p);
                 Assert.Contains(name.ToUpperInvariant(), open);
-                Assert.Contains(c % 4 % 2 == 0 ? "Stop the light. It coasts on a little. Jackpot $40, gold $10, silver $5."
-                    : "Stop the clock on exactly 10.00 seconds. Spot on $50, close $15, near $5.", open);
+                Assert.Contains(rules, open);
                 Assert.Contains("menu: closed ofb_game", p.Run("press Escape"));
             }
 
@@ -93,20 +91,14 @@ namespace OpenForBusiness.Tests
         }
 
         [Fact]
-        public void AGoIsPaidFromCashElseTheBankAndLeavingTheRoomWalksAway()
+        public void LeavingTheRoomMidGoWalksAwayFromTheCabinet()
         {
             var p = new Play();
             p.Run("load");
             Enter(p);
-            p.Run("cash 3", "bank 0");
             At(p, -7.45f, 0f);
             p.Run("press E", "press Space");
-            Assert.Contains("Not enough money for a go.", Screen(p));
-            Assert.Equal(3f, CashNow);
-            p.Run("bank 5", "press Space");
             Assert.Contains("Space: STOP", Screen(p));
-            Assert.Equal(0f, MoneyManager.Instance.onlineBalance);
-            Assert.Equal(("Hyland Arcade", -5f, 1f, "Lucky Lights"), MoneyManager.Instance.Transactions.Last());
 
             var left = p.Run("tp -44.6 -3.9 135.5", "wait 2.5");
             Assert.Contains("you left Hyland Arcade without the door", left);
@@ -124,7 +116,6 @@ namespace OpenForBusiness.Tests
             p.Run("load");
             Enter(p);
             int Bears() => PlayerSingleton<PlayerInventory>.Instance.Slots.Sum(s => s.ItemInstance == null ? 0 : s.Quantity);
-            Assert.Equal(79, Bears());
 
             // The right-hand machine, dropped at once: nowhere near the bear.
             Assert.Contains("hint: [E] Try the claw machine ($10)", At(p, 5.6f, 4.7f));

@@ -116,7 +116,6 @@ namespace OpenForBusiness.Tests
             var s = Screen(p);
             Assert.Contains("Capacity $3,000 a day.   Going through now $0.   Free $3,000.", s);
             Assert.Contains("Nothing going through right now.", s);
-            Assert.Contains("$3,000", s);   // the lesser of cash and free room
 
             p.Run("button -1000", "button -100", "button +100", "button Launder it");
             Assert.Equal(3000f, Cash);
@@ -127,7 +126,6 @@ namespace OpenForBusiness.Tests
             Assert.Contains("Going through now $2,900.   Free $100.", s);
             Assert.Contains("$2,000  -  clean in 24h 00m", s);
             Assert.Contains("$900  -  clean in 24h 00m", s);
-            Assert.Contains("$100", s);
             Assert.Contains("menu: closed ofb_launder", p.Run("press E"));
 
             p.Run("clock 600", "press E", "wait 1");

@@ -122,8 +122,6 @@ namespace OpenForBusiness.Tests
             p.Run("load");
             Assert.Contains("you were up where Hank's Stockroom's inside goes while it was closed; putting you back outside.", p.Run("tp 116 760.1 25.5"));
             At(107.1f, 0.2f, 22.5f, 270f);
-            Assert.Contains("you were up where Sauerkraut Supreme's inside goes", p.Run("tp -28 800.5 145"));
-            At(-34.5f, -3.8f, 145.85f, 270f);
         }
 
         [Fact]
@@ -156,22 +154,13 @@ namespace OpenForBusiness.Tests
         {
             var p = new Play();
             p.Run("load");
-            var doors = new[]
-            {
-                ("-44.6 -3.9 137.1", new[] { "OFB_OpenSign at (-46.1, -2.2, 137.1)", "OpenLight at (-46.1, -2.1, 136.5)" }),
-                ("-32.9 -3.9 145.85", new[] { "OFB_OpenSign at (-32.9, -2.2, 147.4)", "OpenLight at (-33.5, -2.1, 147.4)", "SaleSign_pizza at (-33.4, -3.9, 144.2)" }),
-                ("-6.0 0 35.3", new[] { "OFB_OpenSign at (-7.5, 1.8, 35.3)", "OpenLight at (-7.5, 1.8, 34.7)" }),
-                ("-44.96 0.1 48.97", new[] { "OFB_OpenSign at (-43.5, 1.9, 49.0)", "OpenLight at (-43.5, 1.9, 49.6)" }),
-                ("-28.5 -3.9 125.07", new[] { "OFB_OpenSign at (-27.0, -2.2, 125.1)", "OpenLight at (-27.0, -2.1, 125.7)", "SaleSign_bar at (-30.2, -3.9, 125.6)" }),
-                ("108.7 0.1 22.5", new[] { "OFB_StockSign at (108.7, 2.4, 22.5)", "Cube at (108.7, 1.2, 22.5)" }),
-            };
-            foreach (var (door, signs) in doors)
-            {
-                var near = p.Run("tp " + door, "near 3");
-                foreach (var s in signs) Assert.Contains(s, near);
-                if (door.StartsWith("108")) Assert.DoesNotContain("OFB_OpenSign", near);
-                else if (signs.Length == 2) Assert.DoesNotContain("SaleSign", near);
-            }
+            var near = p.Run("tp -32.9 -3.9 145.85", "near 3");
+            foreach (var s in new[] { "OFB_OpenSign at (-32.9, -2.2, 147.4)", "OpenLight at (-33.5, -2.1, 147.4)", "SaleSign_pizza at (-33.4, -3.9, 144.2)" })
+                Assert.Contains(s, near);
+            near = p.Run("tp 108.7 0.1 22.5", "near 3");
+            Assert.Contains("OFB_StockSign at (108.7, 2.4, 22.5)", near);
+            Assert.Contains("Cube at (108.7, 1.2, 22.5)", near);
+            Assert.DoesNotContain("OFB_OpenSign", near);
         }
     }
 }

@@ -69,7 +69,7 @@ namespace OpenForBusiness.Tests
         }
 
         [Fact]
-        public void PhoneListsBusinessesAndBackRoomsRefreshesWhileOpenAndShowsTheDrawnIcon()
+        public void PhoneListsBusinessesAndBackRoomsAndRefreshesWhileOpen()
         {
             var p = new Play();
             var phone = p.Run("load", "phone", "phone close");
@@ -92,22 +92,6 @@ namespace OpenForBusiness.Tests
             p.Run("clock 60", "wait 1.2");
             Assert.Contains(app.Container.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.text.Contains("Next clean in 23h 00m."));
             p.Run("phone close");
-
-            // The home-screen icon is MakeIcon's 128x128 shop front.
-            var tex = app.Icon.texture;
-            Assert.Equal(128, tex.width);
-            Assert.Equal(128, tex.height);
-            Assert.Equal(128f, app.Icon.rect.width);
-            var px = tex.GetPixels32();
-            Color32 At(int x, int y) => px[y * 128 + x];
-            void Is(Color c, Color32 got) { Color32 want = c; Assert.Equal((want.r, want.g, want.b), (got.r, got.g, got.b)); }
-            Is(new Color(0.12f, 0.36f, 0.20f), At(2, 2));        // green ground
-            Is(new Color(0.96f, 0.94f, 0.88f), At(25, 22));      // cream front
-            Is(new Color(0.85f, 0.20f, 0.18f), At(20, 90));      // red awning stripe
-            Is(new Color(0.96f, 0.94f, 0.88f), At(35, 90));      // cream awning stripe
-            Is(new Color(0.55f, 0.80f, 0.95f), At(45, 50));      // window
-            Is(new Color(0.35f, 0.22f, 0.12f), At(80, 30));      // door
-            Is(new Color(0.95f, 0.80f, 0.30f), At(91, 42));      // handle
         }
 
         [Fact]

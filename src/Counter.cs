@@ -174,7 +174,8 @@ namespace OpenForBusinessMod
         {
             if (v?.Menu == null) return;
             foreach (MenuItem m in v.Menu)
-                if (m.Name == name) { if (!Pay(m.Price, m.Name, v.Name)) { Say("You can't afford that.", 2f); return; } Heal(m.Heal);
+                // A to-go item goes in your pockets; one that doesn't fit is used on the spot.
+                if (m.Name == name) { if (!Pay(m.Price, m.Name, v.Name)) { Say("You can't afford that.", 2f); return; } if (!ToGo.Give(m)) Heal(m.Heal);
                     Say(m.Says ?? "Thanks!", 2.5f); return; }
         }
 

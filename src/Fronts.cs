@@ -22,6 +22,8 @@ namespace OpenForBusinessMod
         /// </summary>
         private const string Key = "Fronts";
         private static bool _loaded;
+        // Set when the stored businesses couldn't be read: Save then leaves them as they are.
+        private static bool _unread;
         private static float _nextTick;
         private static float _confirmUntil;
         private static Front _confirm;
@@ -94,6 +96,7 @@ namespace OpenForBusinessMod
             catch (Exception e)
             {
                 OfbCore.Log?.Warning("Open For Business: couldn't read the businesses from the save (" + e.Message + ").");
+                _unread = true;
             }
             _loaded = true;
             // Brings build areas, the back door and the sale sign into line with the ownership
@@ -106,9 +109,9 @@ namespace OpenForBusinessMod
 
         public static void Save()
         {
-            // Nothing is written before Load has run, or after Reset, so an empty state never
-            // replaces the stored one.
-            if (!_loaded) return;
+            // Nothing is written before Load has run, after Reset, or after a save that couldn't be
+            // read, so an empty state never replaces the stored one.
+            if (!_loaded || _unread) return;
             var doc = new SaveDoc();
             foreach (var f in Venues.Fronts)
             {
@@ -133,6 +136,7 @@ namespace OpenForBusinessMod
         public static void Reset()
         {
             _loaded = false;
+            _unread = false;
             foreach (var f in Venues.Fronts)
             {
                 f.Owned = false;

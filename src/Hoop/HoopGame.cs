@@ -296,9 +296,10 @@ internal static class HoopGame
             // LastV is updated every step so the next impact test measures a single step's
             // velocity change.
             b.LastV = v;
-            // Score on a crossing through the hoop plane moving down, inside the ring.
+            // Score on a crossing through the hoop plane moving down, inside the ring, while the
+            // round runs: a ball still in the air when it ends scores nothing.
             var local = _m.InverseTransformPoint(p);
-            if (b.Flying && !b.Scored)
+            if (_st == St.Playing && b.Flying && !b.Scored)
             {
                 var d = new Vector3(local.x - Rim.x, 0f, local.z - Rim.z);
                 // Scores only on a downward crossing of the rim plane: above it last step, at or

@@ -235,11 +235,13 @@ namespace OpenForBusiness.Tests
 
             p.Run("cash 5", "press E", "wait 4");
             Assert.Equal((0f, 59), (CashNow, Display("Time")));
-            Assert.Contains("sound: hp_buzzer", p.Run("press X"));
+            // A basket still in the air when the round ends scores nothing.
+            Assert.Contains("sound: hp_buzzer", p.Run("wait 0.13", "click", "press X"));
+            p.Run("wait 1.5");
             var panel = Screen(p);
-            Assert.Contains("FINAL SCORE\n0\n0 of 0 shots    1 tickets\n", panel);
+            Assert.Contains("FINAL SCORE\n0\n0 of 1 shots    1 tickets\n", panel);
             Assert.Contains("Score 20 or more to win cash", panel);
-            Assert.Equal(0f, CashNow);
+            Assert.Equal((0f, 0), (CashNow, Display("Score")));
             p.Run("wait 4");
             Assert.True(PlayerSingleton<PlayerMovement>.Instance.CanMove);
             Assert.True(PlayerSingleton<PlayerInventory>.Instance.EquippingEnabled);

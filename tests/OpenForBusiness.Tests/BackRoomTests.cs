@@ -1,5 +1,7 @@
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using FybCommon;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.Money;
@@ -182,6 +184,15 @@ namespace OpenForBusiness.Tests
             Assert.Equal("ofb_food_slice_of_pizza", Singleton<StorageMenu>.Instance.OpenOwner.ItemSlots[0].ItemInstance.ID);
 
             Assert.Contains("0 of 3 back rooms are yours", p.Run("quit", "load fresh", "wait 1"));
+
+            // Businesses that can't be read from a save are kept as they are, not saved over empty.
+            var file = Path.Combine(p.Dir, "saves", "test.json");
+            var save = JsonNode.Parse(File.ReadAllText(file));
+            string broken = save["Data"]["Fronts"].GetValue<string>().TrimEnd('}');
+            save["Data"]["Fronts"] = broken;
+            File.WriteAllText(file, save.ToJsonString());
+            Assert.Contains("couldn't read the businesses", p.Run("quit", "load", "wait 1", "save"));
+            Assert.Equal(broken, JsonNode.Parse(File.ReadAllText(file))["Data"]["Fronts"].GetValue<string>());
         }
 
         [Fact]

@@ -162,13 +162,14 @@ namespace OpenForBusiness.Tests
             Assert.DoesNotContain("menu: open", p.Run("press E"));
             Assert.Contains("Ice cold.", p.Run("screen"));
             Assert.Equal(7f, CashNow);
-            Assert.Equal(55f, Health);
+            Assert.Equal(new ItemSlotView("ofb_food_soda", 1), Slots()[0]);   // to go, in the pockets
+            Assert.Equal(50f, Health);
             Enter(p, "pisshut");
             Assert.Contains("hint: [E] Grab a cold beer ($5)", p.Run("tp -51 840 44.9", "look -51.7 841 44.9"));
             p.Run("cash 4", "press E");
             Assert.Contains("You can't afford that.", p.Run("screen"));
             Assert.Equal(4f, CashNow);
-            Assert.Equal(55f, Health);
+            Assert.Equal(50f, Health);
         }
 
         [Fact]

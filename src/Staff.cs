@@ -27,7 +27,7 @@ internal sealed class StaffDef
 
 /// <summary>
 /// The staff are their own NPCs (S1API). While the shop is closed they're put away out of sight,
-/// and they only appear when you open it (DEC-069). Shared state lives here; the five StaffNpc
+/// and they only appear when you open it. Shared state lives here; the five StaffNpc
 /// classes carry the per-venue slot.
 /// </summary>
 internal static class Staff
@@ -154,7 +154,7 @@ internal static class Staff
         try { return nat?.ID?.StartsWith("ofb_staff_", StringComparison.Ordinal) == true; } catch { return false; }
     }
 
-    /// A staffer we hold in place. Shown = working out in the open; hidden = put away (DEC-069).
+    /// A staffer we hold in place. Shown = working out in the open; hidden = put away.
     private sealed class Post
     {
         /// <summary>
@@ -177,7 +177,7 @@ internal static class Staff
         return Alive(n) && Posts.TryGetValue(n.gameObject.Pointer, out Post p) && p.Shown;
     }
 
-    /// <summary>Remember where this venue's staffer gets put away while the shop is closed (DEC-069).</summary>
+    /// <summary>Remember where this venue's staffer gets put away while the shop is closed.</summary>
     public static void Park(Venue v, Vector3 at) => ParkAt[v.Key] = at;
 
     /// The shop opened: the staffer comes out behind the counter.
@@ -214,7 +214,7 @@ internal static class Staff
         Posts[n.gameObject.Pointer] = new Post { N = n, Pos = spot, Yaw = v.StaffYaw, Shown = true };
     }
 
-    /// Done for the day: the staffer is put away again. (DEC-069)
+    /// Done for the day: the staffer is put away again.
     public static void Hide(Venue v) => HideOne(Of(v), v.Key);
 
     /// <summary>
@@ -267,7 +267,7 @@ internal static class Staff
         catch { }
     }
 
-    /// Every frame, after the game's own update: put each tracked staffer back on their post (DEC-069).
+    /// Every frame, after the game's own update: put each tracked staffer back on their post.
     private static float _nextCheck;
     /// <summary>
     /// The untracked sweep runs before the Posts loop, because HideOne adds to Posts.

@@ -16,7 +16,7 @@ public sealed class StaffDarlene : StaffNpc { internal override int Slot => 2; }
 public sealed class StaffEarl : StaffNpc { internal override int Slot => 3; }
 public sealed class StaffBud : StaffNpc { internal override int Slot => 4; }
 
-/// <summary>A clerk dressed and placed from Staff.Defs. Registered with Staff on OnCreated (DEC-069).</summary>
+/// <summary>A clerk dressed and placed from Staff.Defs. Registered with Staff on OnCreated.</summary>
 public abstract class StaffNpc : NPC
 {
     internal abstract int Slot { get; }

@@ -32,7 +32,7 @@ internal sealed class Venue
     public Action<Room> Furnish;  // the venue's fitting-out (tables, booths, counters, ...)
     public string Exit = "Leave"; // desk-exit button label
     public Vector3 StaffSpot;
-    // StaffSpot is where the staffer stands when the shop is open (DEC-069), StaffYaw the facing.
+    // StaffSpot is where the staffer stands when the shop is open, StaffYaw the facing.
     public float StaffYaw;
     /// <summary>
     /// 1.5 m in from the front wall at -HZ. With HZ = 4 this gives z = -2.5.

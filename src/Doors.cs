@@ -190,26 +190,26 @@ namespace OpenForBusinessMod
                 // The open sign on whichever side of the door has wall to hang it on,
                 // and a sale sign on the other side when there's a shop behind this
                 // door to sell.
-                float h = 1.5f;
-                float w = WallOffset(v, 1.9f, h);
+                float side = 1.5f;
+                float w = WallOffset(v, 1.9f, side);
                 // Below -0.8 there is no wall within reach on that side, so the other side is
                 // tried.
-                if (w < -0.8f) { h = -1.5f; w = WallOffset(v, 1.9f, h); }
+                if (w < -0.8f) { side = -1.5f; w = WallOffset(v, 1.9f, side); }
                 // With wall on neither side there is no open sign, but the light below is still
                 // placed.
                 if (w > -0.8f)
                 {
-                    Rooms.Model("OFB_OpenSign", t, new Vector3(h, 1.75f, w + 0.03f), 180f);
+                    Rooms.Model("OFB_OpenSign", t, new Vector3(side, 1.75f, w + 0.03f), 180f);
                 }
                 if (v.Biz != null && !v.Biz.WholeRoom)
                 {
-                    float s = WallOffset(v, 1.0f, -h);
+                    float s = WallOffset(v, 1.0f, -side);
                     // The sale sign goes on the side opposite the open sign, 1.1 times as far out
                     // and half a unit further from the wall.
-                    if (s > -0.8f) Fronts_SaleSign(v, t, -h * 1.1f, s + 0.5f);
+                    if (s > -0.8f) SaleSign(v, t, -side * 1.1f, s + 0.5f);
                 }
                 // a little warmth against the night
-                Models.AddPointLight(t, "OpenLight", new Vector3(h, 1.8f, w + 0.6f), 3.5f, 0.7f, new Color(0.4f, 1f, 0.5f)).shadows = LightShadows.None;
+                Models.AddPointLight(t, "OpenLight", new Vector3(side, 1.8f, w + 0.6f), 3.5f, 0.7f, new Color(0.4f, 1f, 0.5f)).shadows = LightShadows.None;
             }
             // No colliders: nothing here can be walked into.
             foreach (var c in go.GetComponentsInChildren<Collider>(true)) UnityEngine.Object.Destroy(c);
@@ -217,7 +217,7 @@ namespace OpenForBusinessMod
         }
 
         // The sale sign, only while the shop behind this door is unsold.
-        private static void Fronts_SaleSign(Venue v, Transform t, float x, float z)
+        private static void SaleSign(Venue v, Transform t, float x, float z)
         {
             // Only decides whether it is built at all; later changes go through RefreshSale.
             if (v.Biz == null || v.Biz.Owned) return;
@@ -303,7 +303,7 @@ namespace OpenForBusinessMod
                 _hint = no ?? $"[{key}] " + what;
                 // Stops at the first door in reach whether or not it is used, so two close doors
                 // never both act in one frame.
-                if ((no != null || !FortifyApi.KeyDown(key))) break;
+                if (no != null || !FortifyApi.KeyDown(key)) break;
                 GoIn(v);
                 break;
             }
@@ -450,7 +450,7 @@ namespace OpenForBusinessMod
 
         // A line when you walk in, and a one-off "this stockroom is for sale" line
         // the first time you walk in while nobody has bought it.
-        private static readonly HashSet<string> Fronts_Told = new HashSet<string>();
+        private static readonly HashSet<string> ToldForSale = new HashSet<string>();
 
         private static void Welcome(Venue v)
         {
@@ -467,7 +467,7 @@ namespace OpenForBusinessMod
             }
             // the first time the host walks into each unsold shop, say what it costs
             // and how much it can launder
-            if (v.Biz != null && !v.Biz.Owned && FortifyApi.IsHost && Fronts_Told.Add(v.Key)) Counter.Say(v.Biz.WholeRoom
+            if (v.Biz != null && !v.Biz.Owned && FortifyApi.IsHost && ToldForSale.Add(v.Key)) Counter.Say(v.Biz.WholeRoom
                 ? $"This stockroom is for sale: ${v.Biz.Price:N0}. Launder up to ${v.Biz.Capacity:N0} a day through Hank's books. The board by the door has the details."
                 : $"The {v.Biz.Room} out back is for sale: ${v.Biz.Price:N0}. Launder up to ${v.Biz.Capacity:N0} a day and use the room. See the door at the back.", 6f);
         }

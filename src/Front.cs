@@ -41,7 +41,7 @@ namespace OpenForBusinessMod
         /// <summary>
         /// Never negative, even when more is being laundered than the capacity allows.
         /// </summary>
-        public float Room_Left => Mathf.Max(0f, Capacity - Laundering);
+        public float RoomLeft => Mathf.Max(0f, Capacity - Laundering);
 
         // Whether a point is in the back part of the venue's room (or anywhere in it,
         // for a whole-room unit).

@@ -206,7 +206,7 @@ namespace OpenForBusinessMod
             r.Put("OFB_LaunderDesk", 0f, dz, 0f, true);
             // The hint is null until the room is owned.
             r.Spot(0f, dz - 1.0f, 1.4f,
-                () => f.Owned ? "[" + key + "] Launder money (" + Money(f.Room_Left) + " free today)" : null,
+                () => f.Owned ? "[" + key + "] Launder money (" + Money(f.RoomLeft) + " free today)" : null,
                 () => Launder.Show(f));
 
             // Where he keeps things between jobs: two stock shelves.
@@ -335,7 +335,7 @@ namespace OpenForBusinessMod
             // Whole dollars only, so 250.7 becomes 250. The amount must be at least 1, within
             // today's free room and within cash on hand. The 0.01 allows for float rounding.
             amount = Mathf.Floor(amount);
-            if (!f.Owned || amount < 1f || amount > f.Room_Left + 0.01f
+            if (!f.Owned || amount < 1f || amount > f.RoomLeft + 0.01f
                 || amount > Counter.Cash() + 0.01f)
                 return false;
             try

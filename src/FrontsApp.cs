@@ -159,7 +159,7 @@ namespace OpenForBusinessMod
                         done = "  Next clean in " + (left / 60) + "h " + (left % 60).ToString("00") + "m.";
                     rows.Add("<b>" + f.Name + " (" + f.Room + ")</b>\n<size=15>Launders "
                         + Fronts.Money(f.Capacity) + " a day.  Going through: "
-                        + Fronts.Money(f.Laundering) + ".  Free: " + Fronts.Money(f.Room_Left) + "." + done + "</size>");
+                        + Fronts.Money(f.Laundering) + ".  Free: " + Fronts.Money(f.RoomLeft) + "." + done + "</size>");
                 }
                 else
                 {

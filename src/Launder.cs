@@ -22,7 +22,7 @@ namespace OpenForBusinessMod
             _f = f;
             // Starting amount is the smaller of room left and whole pocket cash. With 800 room and
             // 1250.7 cash it starts at 800. Draw re-clamps it every frame.
-            _amount = Mathf.Min(f.Room_Left, Mathf.Floor(Counter.Cash()));
+            _amount = Mathf.Min(f.RoomLeft, Mathf.Floor(Counter.Cash()));
             _msg = null;
             _openedAt = Time.unscaledTime;
             Open = true;
@@ -56,7 +56,7 @@ namespace OpenForBusinessMod
             FortifyApi.UiFrame(panel, new Color(0.35f, 0.75f, 0.35f), 2f);
             FortifyApi.UiText(new Rect(panel.x, panel.y + 10f, w, 34f), _f.Name.ToUpperInvariant() + "  -  LAUNDERING", 22, new Color(0.6f, 1f, 0.6f), TextAnchor.MiddleCenter, true);
 
-            float cap = _f.Capacity, going = _f.Laundering, free = _f.Room_Left, cash = Counter.Cash();
+            float cap = _f.Capacity, going = _f.Laundering, free = _f.RoomLeft, cash = Counter.Cash();
             FortifyApi.UiText(new Rect(panel.x + 20f, panel.y + 50f, w - 40f, 24f),
                 $"Capacity {Fronts.Money(cap)} a day.   Going through now {Fronts.Money(going)}.   Free {Fronts.Money(free)}.",
                 15, Color.white, TextAnchor.MiddleCenter, true);

@@ -120,7 +120,7 @@ namespace OpenForBusinessMod
             r.Put("OFB_Fridge", -v.HX + 0.42f, -2.4f, -90f);
             r.Spot(-v.HX + 1.3f, -2.4f, 1.3f, () => $"[{Key}] Grab a cold beer ($5)", () => Counter.BuyDirect(v, "Cold beer"));
             // restroom cubicle (back-left)
-            var wall = Models_Wall(v);
+            var wall = WallMat(v);
             float cx0 = -v.HX, cx1 = -1.5f, cz0 = 1.8f;
             // Cubicle front wall along z = cz0, from the left wall to x = -1.5 (5.5 wide if HX is
             // 7).
@@ -149,7 +149,7 @@ namespace OpenForBusinessMod
         /// <summary>
         /// The material name is built from the venue key, so each venue gets its own wall material.
         /// </summary>
-        static UnityEngine.Material Models_Wall(Venue v) => WoodKit.Models.Mat("ofb_" + v.Key + "_wall", v.Wall, 0f, 0.15f);
+        static UnityEngine.Material WallMat(Venue v) => WoodKit.Models.Mat("ofb_" + v.Key + "_wall", v.Wall, 0f, 0.15f);
 
         /// <summary>THE DRAIN — back bar with a pool table, jukebox and high tables.</summary>
         public static void Bar(Room r)

@@ -13,7 +13,7 @@ namespace OpenForBusiness.Tests
         // The "for sale" line is said once a process per venue: forget it, so this test hears it.
         private static void Forget(string key) =>
             ((HashSet<string>)Game.Mod.GetType().Assembly.GetType("OpenForBusinessMod.Doors")
-                .GetField("Fronts_Told", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove(key);
+                .GetField("ToldForSale", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove(key);
 
         private static void At(float x, float y, float z, float yaw)
         {

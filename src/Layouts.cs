@@ -13,7 +13,7 @@ namespace OpenForBusinessMod
         /// </summary>
         private static string Key => FortifyApi.UseKey.ToString();
 
-        /// <summary>THE MILL — arcade hall, with basketball hoop machines.</summary>
+        /// <summary>HYLAND ARCADE — arcade hall, with basketball hoop machines.</summary>
         public static void Arcade(Room r)
         {
             var v = r.V;
@@ -67,7 +67,7 @@ namespace OpenForBusinessMod
             r.Lamp(0f, -4f, 8f, 1f, new Color(0.6f, 0.9f, 1f), true);
         }
 
-        /// <summary>THE CROWN — takeaway pizza joint with a kitchen along the back wall.</summary>
+        /// <summary>SAUERKRAUT SUPREME — takeaway pizza joint with a kitchen along the back wall.</summary>
         public static void Pizza(Room r)
         {
             var v = r.V;
@@ -88,7 +88,7 @@ namespace OpenForBusinessMod
             r.Lamp(2f, 2.2f, 9f, 1.6f, null, true);
         }
 
-        /// <summary>CASEY'S DINER — chrome counter, red booths along the front, a grill.</summary>
+        /// <summary>SLOP SHOP — chrome counter, red booths along the front, a grill.</summary>
         public static void Diner(Room r)
         {
             var v = r.V;
@@ -151,7 +151,7 @@ namespace OpenForBusinessMod
         /// </summary>
         static UnityEngine.Material WallMat(Venue v) => WoodKit.Models.Mat("ofb_" + v.Key + "_wall", v.Wall, 0f, 0.15f);
 
-        /// <summary>THE DRAIN — back bar with a pool table, jukebox and high tables.</summary>
+        /// <summary>BUD'S BAR — back bar with a pool table, jukebox and high tables.</summary>
         public static void Bar(Room r)
         {
             var v = r.V;
@@ -174,7 +174,7 @@ namespace OpenForBusinessMod
             r.Lamp(-5f, 3f, 7f, 0.9f, new Color(1f, 0.7f, 0.45f), true);
         }
 
-        /// <summary>HANK's WAREHOUSE — pallet racks along both side walls, crates at the front.</summary>
+        /// <summary>HANK'S STOCKROOM — pallet racks along both side walls, crates at the front.</summary>
         public static void Hank(Room r)
         {
             var v = r.V;

@@ -156,11 +156,11 @@ namespace OpenForBusinessMod
             var v = r.V;
             var t = r.Root.transform;
             const float thick = 0.3f, skirtH = 0.12f;
-            float H = v.H, ax = v.BackZ;
+            float H = v.H, backZ = v.BackZ;
             // Worked example: with HZ 5 and BackZ 9, the depth is 14 and midZ is 2, the midpoint
             // between -5 and 9.
-            float wallY = ax + v.HZ;                       // the room's depth, back wall to front wall
-            float midZ = (ax - v.HZ) * 0.5f;
+            float depth = backZ + v.HZ;                       // the room's depth, back wall to front wall
+            float midZ = (backZ - v.HZ) * 0.5f;
 
             var wall = Mat(v.Key + "_wall", v.Wall, 0.15f);
             var trim = Mat(v.Key + "_trim", v.Trim, 0.4f);
@@ -168,7 +168,7 @@ namespace OpenForBusinessMod
 
             // The floor is a pad, tiled over with the venue's floor model when it has one.
             Models.Prim(PrimitiveType.Cube, t, new Vector3(0, -0.25f, midZ),
-                new Vector3(v.HX * 2f + 2f * thick, 0.5f, wallY + 2f * thick), floor, null, true);
+                new Vector3(v.HX * 2f + 2f * thick, 0.5f, depth + 2f * thick), floor, null, true);
             if (v.FloorTile != null)
             {
                 const float tile = 4f;
@@ -190,42 +190,42 @@ namespace OpenForBusinessMod
 
             // Ceiling.
             Models.Prim(PrimitiveType.Cube, t, new Vector3(0, H + 0.15f, midZ),
-                new Vector3(v.HX * 2f + 2f * thick, 0.3f, wallY + 2f * thick), Mat("ceiling", new Color(0.82f, 0.82f, 0.80f), 0.1f), null, true);
+                new Vector3(v.HX * 2f + 2f * thick, 0.3f, depth + 2f * thick), Mat("ceiling", new Color(0.82f, 0.82f, 0.80f), 0.1f), null, true);
 
-            // Side and back walls.
+            // Side walls and the front wall.
             foreach (float sx in new[] { -1f, 1f })
                 Models.Prim(PrimitiveType.Cube, t, new Vector3(sx * (v.HX + thick / 2f), H / 2f, midZ),
-                    new Vector3(thick, H, wallY + 2f * thick), wall, null, true);
+                    new Vector3(thick, H, depth + 2f * thick), wall, null, true);
             // The walls and slabs are padded by thick on each end, so the corners close over one
             // another.
             Models.Prim(PrimitiveType.Cube, t, new Vector3(0, H / 2f, -v.HZ - thick / 2f),
                 new Vector3(v.HX * 2f + 2f * thick, H, thick), wall, null, true);
 
-            // Front wall.
-            Models.Prim(PrimitiveType.Cube, t, new Vector3(0, H / 2f, ax + thick / 2f),
+            // Back wall.
+            Models.Prim(PrimitiveType.Cube, t, new Vector3(0, H / 2f, backZ + thick / 2f),
                 new Vector3(v.HX * 2f + 2f * thick, H, thick), wall, null, true);
 
             // Skirting and trim.
             foreach (float sx in new[] { -1f, 1f })
             {
                 Models.Prim(PrimitiveType.Cube, t, new Vector3(sx * (v.HX - 0.01f), skirtH / 2f, midZ),
-                    new Vector3(0.03f, skirtH, wallY), Mat("skirt", new Color(0.12f, 0.11f, 0.1f), 0.3f), null, false);
+                    new Vector3(0.03f, skirtH, depth), Mat("skirt", new Color(0.12f, 0.11f, 0.1f), 0.3f), null, false);
                 Models.Prim(PrimitiveType.Cube, t, new Vector3(sx * (v.HX - 0.01f), 1.05f, midZ),
-                    new Vector3(0.025f, 0.1f, wallY), trim, null, false);
+                    new Vector3(0.025f, 0.1f, depth), trim, null, false);
             }
 
-            // Trim and skirting along the back wall, either side of the exit door.
+            // Trim and skirting along the front wall, either side of the exit door.
             const float gw = 0.8f;
             // The strips run from 0.8 m out to the side wall on each side, leaving a 1.6 m gap
             // around the exit door. For example, HX 3 gives two 2.2 m strips centred at ±1.9.
-            float glassW = v.HX - gw;
-            if (glassW > 0.01f)
+            float stripW = v.HX - gw;
+            if (stripW > 0.01f)
             {
                 foreach (float sx in new[] { -1f, 1f })
                 {
-                    float gx = sx * (gw + glassW / 2f);
-                    Models.Prim(PrimitiveType.Cube, t, new Vector3(gx, 1.05f, -v.HZ + 0.01f), new Vector3(glassW, 0.1f, 0.025f), trim, null, false);
-                    Models.Prim(PrimitiveType.Cube, t, new Vector3(gx, 0.06f, -v.HZ + 0.01f), new Vector3(glassW, 0.12f, 0.03f),
+                    float gx = sx * (gw + stripW / 2f);
+                    Models.Prim(PrimitiveType.Cube, t, new Vector3(gx, 1.05f, -v.HZ + 0.01f), new Vector3(stripW, 0.1f, 0.025f), trim, null, false);
+                    Models.Prim(PrimitiveType.Cube, t, new Vector3(gx, 0.06f, -v.HZ + 0.01f), new Vector3(stripW, 0.12f, 0.03f),
                         Mat("skirt", new Color(0.12f, 0.11f, 0.1f), 0.3f), null, false);
                 }
             }
@@ -311,7 +311,7 @@ namespace OpenForBusinessMod
                 diff.y = 0f;
                 float d = diff.magnitude;
                 if (d > s.R) continue;
-                var toIt = (wp - eye);
+                var toIt = wp - eye;
                 // When the eye is within 0.1 m of the spot, it counts as looked at straight on.
                 float aim = toIt.sqrMagnitude < 0.01f ? 1f : Vector3.Dot(gaze, toIt.normalized);
                 // Spots within 0.8 m qualify whatever the gaze. Farther ones need a gaze dot of at

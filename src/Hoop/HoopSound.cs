@@ -4,7 +4,7 @@ using UnityEngine;
 namespace OpenForBusinessMod.Hoop;
 
 /// <summary>
-///   Procedural sound for Hoops Contest, synthesised at runtime.
+///   Procedural sound for Hoop Heat, synthesised at runtime.
 /// </summary>
 internal static class HoopSound
 {

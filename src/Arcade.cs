@@ -162,31 +162,31 @@ internal static class Machines
                     if (!Counter.Pay(_g.Cost, _g.Name, "Hyland Arcade")) { _result = "Not enough money for a go."; _resultColor = new Color(1, 0.5f, 0.4f); _phase = 3; return; }
                     _phase = 1; _t = 0f; _result = null;
                     // A random start lamp keeps the first stop from being the same each time.
-                    _pos = (float)Rnd.NextDouble() * 16f;
+                    _pos = (float)Rnd.NextDouble() * Lamps;
                     // Wheels move 20 lamps a second (26 for Deluxe). For the claw, 0.55 is the
                     // ping-pong rate over 0..1, so one sweep takes about 1.8 s.
-                    _speed = (_g.Kind == 2) ? 0.55f : ((_g.Name.Contains("Deluxe")) ? 26f : 20f);
+                    _speed = _g.Kind == 2 ? 0.55f : _g.Name.Contains("Deluxe") ? 26f : 20f;
                 }
                 break;
             case 1:
                 // Turbo runs the clock 1.6 times fast, so 10.00 on the clock comes after 6.25 real
                 // seconds.
                 _t += dt * (_g.Name.Contains("Turbo") ? 1.6f : 1f);
-                if (_g.Kind == 0) _pos = (_pos + _speed * dt) % 16f;
+                if (_g.Kind == 0) _pos = (_pos + _speed * dt) % Lamps;
                 else if (_g.Kind == 2) _pos = Mathf.PingPong(_t * _speed, 1f);
                 // The clock stops itself at 13.00, three seconds past the target, which scores
                 // nothing.
-                if (_g.Kind == 1 && _t > 10f + 3f) { Finish1(); break; }
-                if (Press()) { if (_g.Kind == 1) Finish1(); else { _phase = 2; _coast = 0f; _speedLeft = _speed; } }
+                if (_g.Kind == 1 && _t > 10f + 3f) { FinishClock(); break; }
+                if (Press()) { if (_g.Kind == 1) FinishClock(); else { _phase = 2; _coast = 0f; _speedLeft = _speed; } }
                 break;
             case 2:
                 _coast += dt;
                 if (_g.Kind == 0) {
                     // slow down over ~1.1-2 s to a stop
                     _speedLeft = Mathf.MoveTowards(_speedLeft, 0f, dt * (_speed / (1.1f + (float)Rnd.NextDouble() * 0.9f)));
-                    _pos = (_pos + _speedLeft * dt) % 16f;
-                    if (_speedLeft <= 0.01f) Finish0();
-                } else if (_coast > 1.2f) Finish2();
+                    _pos = (_pos + _speedLeft * dt) % Lamps;
+                    if (_speedLeft <= 0.01f) FinishLights();
+                } else if (_coast > 1.2f) FinishClaw();
                 break;
         }
     }
@@ -202,7 +202,7 @@ internal static class Machines
         else { _result = text; _resultColor = new Color(1f, 0.75f, 0.5f); }
     }
 
-    private static void Finish0()
+    private static void FinishLights()
     {
         // The extra modulo keeps the index in 0..15.
         int idx = Mathf.FloorToInt(_pos) % Lamps;
@@ -210,16 +210,16 @@ internal static class Machines
         Pay(won, won >= 40 ? "JACKPOT! $40" : (won > 0f ? $"You win ${won:0}" : "So close. Again?"));
     }
 
-    private static void Finish1()
+    private static void FinishClock()
     {
         float err = Mathf.Abs(_t - 10f);
         // Tiers by distance from 10.00: within 0.02 pays $50, within 0.06 pays $15, within 0.15
         // pays $5. A stop at 10.05 wins $15.
-        float won = (err <= 0.02f) ? 50f : (err <= 0.06f) ? 15f : (err <= 0.15f) ? 5f : 0f;
+        float won = err <= 0.02f ? 50f : err <= 0.06f ? 15f : err <= 0.15f ? 5f : 0f;
         Pay(won, $"{_t:0.00} s.  " + (won >= 50 ? "PERFECT! $50" : (won > 0f ? $"You win ${won:0}" : "Not even close. Again?")));
     }
 
-    private static void Finish2()
+    private static void FinishClaw()
     {
         // The claw counts as over the bear between 0.38 and 0.62, which is 24% of its track.
         bool over = Mathf.Abs(_pos - 0.5f) < 0.12f;
@@ -273,12 +273,12 @@ internal static class Machines
         for (int i = 0; i < Lamps; i++) {
             // The -π/2 offset puts lamp 0, the jackpot, at the top. Screen y grows downward, so
             // the lamp numbers run clockwise.
-            float a = i / 16f * Mathf.PI * 2f - Mathf.PI / 2f;
+            float a = (float)i / Lamps * Mathf.PI * 2f - Mathf.PI / 2f;
             Vector2 p = c + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * rad;
             float amount = Prize(i);
             Color lit = amount >= 40 ? new Color(0.9f,0.1f,0.1f) : amount >= 10 ? new Color(0.85f,0.65f,0.1f) : amount > 0 ? new Color(0.6f,0.65f,0.75f) : new Color(0.2f,0.18f,0.28f);
             // No lamp is highlighted before the first go.
-            bool marker = (i == markerIndex && _phase != 0);
+            bool marker = i == markerIndex && _phase != 0;
             float s = marker ? 34f : 26f;
             var rect = new Rect(p.x - s / 2f, p.y - s / 2f, s, s);
             FybCommon.FortifyApi.UiFill(rect, marker ? Color.white : lit * 0.8f);

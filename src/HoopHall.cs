@@ -71,12 +71,10 @@ namespace OpenForBusinessMod
         public static void Play(GameObject machine, Venue v)
         {
             if (machine == null || HoopGame.Playing) return;
-            float cost = Cost;
-            string reason = "Hoop Heat";
             // The name used when no venue is given.
             string address = (v != null ? v.Name : null) ?? "Hyland Arcade";
             // The game only starts once the fee is paid.
-            if (!Counter.Pay(cost, reason, address))
+            if (!Counter.Pay(Cost, "Hoop Heat", address))
             {
                 Counter.Say("You need $" + Cost.ToString("0") + " to play.", 3f);
                 return;

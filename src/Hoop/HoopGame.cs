@@ -202,9 +202,9 @@ internal static class HoopGame
                     }
                 }
             }
-            var col2 = go.AddComponent<SphereCollider>();
-            col2.radius = BallR;
-            col2.material = _bouncy;
+            var sphere = go.AddComponent<SphereCollider>();
+            sphere.radius = BallR;
+            sphere.material = _bouncy;
             var rb = go.AddComponent<Rigidbody>();
             rb.mass = 0.6f;                 // ~0.62 kg regulation
             rb.drag = 0.02f;
@@ -415,17 +415,17 @@ internal static class HoopGame
 
         // Speed from ballistics so a release at the middle of the meter arcs
         // through the centre of the rim, with the meter scaling either side of that.
-        float g = flatToRim.magnitude;
-        float H = toRim.y;
-        const float A = 0.9075712f;      // 52 degree release angle
-        float cos = Mathf.Cos(A), sin = Mathf.Sin(A);
-        // Projectile range equation solved for launch speed at a fixed angle: v² = 9.81·g² /
-        // (2·cos²A·(g·tanA − H)). Here g is the horizontal distance to the rim, not gravity. For
-        // example, g = 2.8 and H = 0.9 give den ≈ 2.04 and v ≈ 6.15 m/s.
-        float den = 2f * cos * cos * (g * Mathf.Tan(A) - H);
+        float dist = flatToRim.magnitude;
+        float rise = toRim.y;
+        const float angle = 0.9075712f;      // 52 degree release angle
+        float cos = Mathf.Cos(angle), sin = Mathf.Sin(angle);
+        // Projectile range equation solved for launch speed at a fixed angle: v² = 9.81·dist² /
+        // (2·cos²angle·(dist·tan angle − rise)), with dist the horizontal distance to the rim. For
+        // example, dist = 2.8 and rise = 0.9 give den ≈ 2.04 and v ≈ 6.15 m/s.
+        float den = 2f * cos * cos * (dist * Mathf.Tan(angle) - rise);
         // A den at or below 0.01 means the rim lies on or above the 52° line from the hand and
         // cannot be reached at that angle, so a flat 6 m/s is used.
-        float baseSpeed = den > 0.01f ? Mathf.Sqrt(9.81f * g * g / den) : 6f;
+        float baseSpeed = den > 0.01f ? Mathf.Sqrt(9.81f * dist * dist / den) : 6f;
 
         float m = Meter;
         // The meter scales speed from 0.87× to 1.13× of baseSpeed. At 0.5 it is exactly 1.0×, the

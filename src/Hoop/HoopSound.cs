@@ -23,7 +23,7 @@ internal static class HoopSound
             return _swish ??= Make("hp_swish", .4f, (t, r, s) =>
             {
                 var env = Mathf.Sin(Mathf.Clamp01(t / .4f) * Mathf.PI) * .8f;   // swell IN and OUT
-                return s.Low(N(r), .45f) * env;
+                return s.Low(Noise(r), .45f) * env;
             });
         }
     }
@@ -34,9 +34,9 @@ internal static class HoopSound
         {
             return _clank ??= Make("hp_clank", .5f, (t, r, s) =>
             {
-                var ring = (Mathf.Sin(2 * Mathf.PI * 740 * t) * .4f
-                          + Mathf.Sin(2 * Mathf.PI * 1620 * t) * .25f) * Mathf.Exp(-t * 9f);
-                return ring + N(r) * Mathf.Exp(-t * 90f) * .3f;
+                var ring = (Mathf.Sin(Tau * 740 * t) * .4f
+                          + Mathf.Sin(Tau * 1620 * t) * .25f) * Mathf.Exp(-t * 9f);
+                return ring + Noise(r) * Mathf.Exp(-t * 90f) * .3f;
             });
         }
     }
@@ -46,8 +46,8 @@ internal static class HoopSound
         get
         {
             return _board ??= Make("hp_board", .3f, (t, r, s) =>
-                s.Low(N(r), .2f) * Mathf.Exp(-t * 22f) * 1.4f
-                + Mathf.Sin(2 * Mathf.PI * 160 * t) * Mathf.Exp(-t * 18f) * .3f);
+                s.Low(Noise(r), .2f) * Mathf.Exp(-t * 22f) * 1.4f
+                + Mathf.Sin(Tau * 160 * t) * Mathf.Exp(-t * 18f) * .3f);
         }
     }
 
@@ -65,7 +65,7 @@ internal static class HoopSound
         get
         {
             return _toss ??= Make("hp_toss", .15f, (t, r, s) =>
-                s.Low(N(r), .15f) * Mathf.Sin(t / .15f * Mathf.PI) * .7f);
+                s.Low(Noise(r), .15f) * Mathf.Sin(t / .15f * Mathf.PI) * .7f);
         }
     }
 
@@ -107,15 +107,15 @@ internal static class HoopSound
                 // There are 40 bursts per second, each restarting noise that decays with
                 // exp(-30·tick).
                 var tick = t * 40f % 1f;
-                return N(r) * Mathf.Exp(-tick * 30f) * .5f;
+                return Noise(r) * Mathf.Exp(-tick * 30f) * .5f;
             });
         }
     }
 
     /// <summary>Uniform noise in [-1, 1).</summary>
-    private static float N(System.Random r) => (float)(r.NextDouble() * 2 - 1);
+    private static float Noise(System.Random r) => (float)(r.NextDouble() * 2 - 1);
 
-    private static AudioClip Make(string name, float seconds, Func<float, System.Random, S, float> f)
+    private static AudioClip Make(string name, float seconds, Func<float, System.Random, LowPass, float> f)
     {
         try
         {
@@ -126,7 +126,7 @@ internal static class HoopSound
             // differ between processes.
             var rnd = new System.Random(name.GetHashCode());
             // Each clip gets fresh filter state, so its low-pass starts from zero.
-            var state = new S();
+            var state = new LowPass();
 
             var samples = new Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppStructArray<float>(count);
             for (var i = 0; i < count; i++)
@@ -152,7 +152,7 @@ internal static class HoopSound
         catch { }
     }
 
-    private sealed class S
+    private sealed class LowPass
     {
         public float L;
         /// <summary>

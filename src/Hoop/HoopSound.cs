@@ -132,9 +132,8 @@ internal static class HoopSound
             for (var i = 0; i < count; i++)
                 samples[i] = Mathf.Clamp(f(i / (float)rate, rnd, state), -1f, 1f);
 
-            // Clip is created through the game's SFX helper.
-            var clip = Schedule2.Game.Sfx.Create(name, count, 1, rate, false);
-            Schedule2.Game.Sfx.SetData(clip, samples, 0);
+            var clip = AudioClip.Create(name, count, 1, rate, false);
+            clip.SetData(samples, 0);
             // The clip is held only in a static field, so this keeps unused-asset unloading from
             // freeing it.
             clip.hideFlags = HideFlags.DontUnloadUnusedAsset;

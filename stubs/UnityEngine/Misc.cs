@@ -167,6 +167,18 @@ namespace UnityEngine
             Data = new float[samples * channels];
         }
         private AudioClip() { }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+            => new AudioClip(name, lengthSamples, channels, frequency);
+
+        // Copies the samples in from offsetSamples on; what runs past the clip's end is dropped.
+        public bool SetData(Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppStructArray<float> data, int offsetSamples)
+        {
+            var src = data.ToArray();
+            int n = Math.Min(src.Length, Data.Length - offsetSamples);
+            if (n > 0) Array.Copy(src, 0, Data, offsetSamples, n);
+            return true;
+        }
     }
 
     public class AudioSource : Behaviour

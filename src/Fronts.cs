@@ -159,9 +159,8 @@ namespace OpenForBusinessMod
         {
             if (f.Owned)
             {
-                Front capture = f;
                 // The build area only accepts points that this front's InBack allows.
-                FybCommon.FortifyApi.AddBuildArea(BackArea + f.Key, p => capture.InBack(p));
+                FybCommon.FortifyApi.AddBuildArea(BackArea + f.Key, p => f.InBack(p));
             }
             else
             {

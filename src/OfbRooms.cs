@@ -215,15 +215,15 @@ namespace OpenForBusinessMod
             }
 
             // Trim and skirting along the front wall, either side of the exit door.
-            const float gw = 0.8f;
+            const float halfGap = 0.8f;
             // The strips run from 0.8 m out to the side wall on each side, leaving a 1.6 m gap
             // around the exit door. For example, HX 3 gives two 2.2 m strips centred at ±1.9.
-            float stripW = v.HX - gw;
+            float stripW = v.HX - halfGap;
             if (stripW > 0.01f)
             {
                 foreach (float sx in new[] { -1f, 1f })
                 {
-                    float gx = sx * (gw + stripW / 2f);
+                    float gx = sx * (halfGap + stripW / 2f);
                     Models.Prim(PrimitiveType.Cube, t, new Vector3(gx, 1.05f, -v.HZ + 0.01f), new Vector3(stripW, 0.1f, 0.025f), trim, null, false);
                     Models.Prim(PrimitiveType.Cube, t, new Vector3(gx, 0.06f, -v.HZ + 0.01f), new Vector3(stripW, 0.12f, 0.03f),
                         Mat("skirt", new Color(0.12f, 0.11f, 0.1f), 0.3f), null, false);

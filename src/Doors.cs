@@ -17,7 +17,7 @@ using FybCommon;
 namespace OpenForBusinessMod
 {
     // The venues' doors: find each real door, put a sign on it, build the room behind it
-    // (Rooms.cs) as you walk in, and pull the room down again as you walk out.
+    // (OfbRooms.cs) as you walk in, and pull the room down again as you walk out.
     internal static class Doors
     {
         /// <summary>
